@@ -1,7 +1,8 @@
 /*
  * A BaseCache that refreshes its own entry: every expiration a timer calls the content delegate
- * again and writes the new value, so readers see it without a remove. A failed refresh is logged
- * and the next one is tried on schedule. A zero expiration starts no timer.
+ * again and writes the new value, so readers see it without a remove. The timer is armed again
+ * only when a refresh ends, so slow refreshes never pile up on the thread pool. A failed refresh
+ * is logged and the next one is tried on schedule. A zero expiration starts no timer.
  */
 namespace Mirinex.Cache.Redis
 {
@@ -14,7 +15,10 @@ namespace Mirinex.Cache.Redis
             : base(provider, expiration, cacheKey, contentFunc, parameters)
         {
             if (expiration > TimeSpan.Zero)
-                timer = new Timer(_ => refresh(), null, expiration, expiration);
+            {
+                timer = new Timer(_ => refresh(), null, Timeout.Infinite, Timeout.Infinite);
+                timer.Change(expiration, Timeout.InfiniteTimeSpan);
+            }
         }
 
         void refresh()
@@ -26,6 +30,10 @@ namespace Mirinex.Cache.Redis
             catch (Exception ex)
             {
                 Logger.Error("AutoUpdatebleCache> refresh failed for " + cacheKey, ex);
+            }
+            finally
+            {
+                timer.Change(expiration, Timeout.InfiniteTimeSpan);
             }
         }
     }
