@@ -20,13 +20,12 @@ namespace Mirinex
         /// </summary>
         public static string NormalizeToPureTextLower(string text, string allowedChars, string replacement)
         {
-            var allowed = new Regex(allowedChars);
             var sb = new StringBuilder();
             foreach (var c in text.ToLowerInvariant().Normalize(NormalizationForm.FormD))
             {
                 if (CharUnicodeInfo.GetUnicodeCategory(c) == UnicodeCategory.NonSpacingMark)
                     continue;
-                if (allowed.IsMatch(c.ToString()))
+                if (Regex.IsMatch(c.ToString(), allowedChars))
                     sb.Append(c);
                 else
                     sb.Append(replacement);
