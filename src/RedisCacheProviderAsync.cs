@@ -131,7 +131,9 @@ namespace Mirinex.Cache.Redis
             if (randomizeExpiration && expiration != TimeSpan.Zero)
             {
                 var mexp = expiration.TotalSeconds * 0.1; //max change 10 %
-                var changeExp = (mexp * 0.5 - Rnd.NextDouble() * mexp);//change +- hal mexp
+                double changeExp;
+                lock (Rnd)
+                    changeExp = (mexp * 0.5 - Rnd.NextDouble() * mexp);//change +- hal mexp
                 expiration = expiration.Add(TimeSpan.FromSeconds(changeExp));
             }
 

@@ -4,12 +4,14 @@
  */
 using StackExchange.Redis;
 
+using System.Collections.Concurrent;
+
 namespace Mirinex.Cache.Redis
 {
     static class SharedConnections
     {
         internal static object _lockconnections = new object();
-        internal static volatile Dictionary<string, ConnectionMultiplexer> connections = new Dictionary<string, ConnectionMultiplexer>();
+        internal static volatile ConcurrentDictionary<string, ConnectionMultiplexer> connections = new ConcurrentDictionary<string, ConnectionMultiplexer>();
 
         public const int ConnectTimeoutInMs = 5000;
 
@@ -22,10 +24,13 @@ namespace Mirinex.Cache.Redis
             var config = string.Join(";", serversUrl.OrderBy(m => m)) + "|" + password;
 
             // A known set is found without taking the lock.
-            if (connections.ContainsKey(config))
-                return connections[config];
+            if (connections.TryGetValue(config, out var known))
+                return known;
             lock (_lockconnections)
             {
+                // A thread that waited here while another connected uses the stored connection.
+                if (connections.TryGetValue(config, out known))
+                    return known;
                 var conn = StackExchange.Redis.ConnectionMultiplexer.Connect(new ConfigurationOptions()
                 {
                     Password = password,
@@ -35,10 +40,8 @@ namespace Mirinex.Cache.Redis
                     EndPoints = new EndPointCollection(serversUrl.Select(m => EndPointCollection.TryParse(m)).Where(m => m != null).ToList()),
                 });
 
-                // Threads that race past the first check each connect. Only the first result is
-                // stored, and each of the others returns its own connection.
                 if (conn != null && connections.ContainsKey(config) == false)
-                    connections.Add(config, conn);
+                    connections.TryAdd(config, conn);
 
                 return conn;
             }
