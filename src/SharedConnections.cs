@@ -40,7 +40,7 @@ namespace Mirinex.Cache.Redis
                     EndPoints = new EndPointCollection(serversUrl.Select(m => EndPointCollection.TryParse(m)).Where(m => m != null).ToList()),
                 });
 
-                if (conn != null && connections.ContainsKey(config) == false)
+                if (conn != null)
                     connections.TryAdd(config, conn);
 
                 return conn;
