@@ -75,6 +75,9 @@ namespace Mirinex.Cache.Redis.Tests
         {
             int calls = 0;
             var key = NewKey("autofail");
+            // The first value is stored beforehand, so only the timer calls the delegate and its
+            // second call is always a refresh, however slow the first read is.
+            Db.StringSet(key, "\"1\"");
             var log = CaptureLog(() =>
             {
                 var cache = new AutoUpdateRedisCache<string>(TimeSpan.FromMilliseconds(300), key,
