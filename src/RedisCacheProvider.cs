@@ -89,13 +89,13 @@ namespace Mirinex.Cache.Redis
             db.KeyDelete(fixKey(key));
         }
 
-        protected virtual string Serialize<T>(T obj)
+        protected virtual string Serialize<T1>(T1 obj)
         {
             try
             {
                 if (obj == null)
                     return nullString;
-                return JsonSerializer.Serialize<T>(obj);
+                return JsonSerializer.Serialize<T1>(obj);
             }
             catch (Exception ex)
             {
