@@ -77,8 +77,7 @@ namespace Mirinex.Cache.Redis
                 return Mirinex.Crypto.Hash.ComputeHashToBase64(key);
             }
 
-            key = TextUtil.NormalizeToPureTextLower(key, Mirinex.TextUtil.DefaultAllowedCharsRegexForNormalizatedIdentifier, "_");
-            return key;
+            return TextUtil.NormalizeToPureTextLower(key, TextUtil.DefaultAllowedCharsRegexForNormalizatedIdentifier, "_");
         }
 
 
