@@ -132,7 +132,7 @@ namespace Mirinex.Cache.Redis
                 var mexp = expiration.TotalSeconds * 0.1; //max change 10 %
                 double changeExp;
                 lock (Rnd)
-                    changeExp = (mexp * 0.5 - Rnd.NextDouble() * mexp);//change +- hal mexp
+                    changeExp = (mexp * 0.5 - Rnd.NextDouble() * mexp);//change +- half mexp
                 expiration = expiration.Add(TimeSpan.FromSeconds(changeExp));
             }
 
